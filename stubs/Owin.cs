@@ -1,6 +1,5 @@
 // Stand-in for the Owin, Microsoft.Owin.Cors and Microsoft.AspNet.WebApi.Owin packages and OwinHost, not served here:
 // what Startup calls, on System.Net.Http message handlers, and a host that serves them with HttpListener.
-using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
@@ -80,7 +79,6 @@ namespace Microsoft.Owin
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add(args.Length > 0 ? args[0] : "http://localhost:8080/");
             listener.Start();
-            Console.WriteLine("Listening at {0}", string.Join(" ", listener.Prefixes));
             while (true)
                 _ = Serve(invoker, listener.GetContext());
         }

@@ -41,8 +41,8 @@ namespace GalveTix.PassThru.Controllers
 
         private string GenerateRenvifenToken()
         {
-            string parameters = string.Format("grant_type=password&username={0}&password={1}", GetUsername(), GetPassword());
-            string responseString = DoRequest(GetRenvifenOAuthTokenEndpoint(), parameters, null);
+            string parameters = string.Format("grant_type=password&username={0}&password={1}", Uri.EscapeDataString(GetUsername()), Uri.EscapeDataString(GetPassword()));
+            string responseString = DoRequest(GetRenvifenOAuthTokenEndpoint(), parameters, null, "application/x-www-form-urlencoded");
             return JObject.Parse(responseString)["access_token"].ToString();
         }
 
@@ -51,7 +51,7 @@ namespace GalveTix.PassThru.Controllers
             List<KeyValuePair<string, string>> headers = new List<KeyValuePair<string, string>>();
             headers.Add(new KeyValuePair<string, string>("Authorization", string.Format("BEARER {0}", renvifenToken)));
             
-            return DoRequest(GetRenvifenDocusignPassThruEndpoint(), body, headers);
+            return DoRequest(GetRenvifenDocusignPassThruEndpoint(), body, headers, "application/json");
         }
 
         private string GetUsername()
@@ -74,10 +74,10 @@ namespace GalveTix.PassThru.Controllers
             return ConfigurationManager.AppSettings["RENVIFEN_DOCUSIGN_PASSTHRU_ENDPOINT"];
         }
 
-        private string DoRequest(string url, string body, List<KeyValuePair<string, string >> headers)
+        private string DoRequest(string url, string body, List<KeyValuePair<string, string >> headers, string contentType)
         {
             WebRequest request = WebRequest.Create(url);
-            request.ContentType = "application/json";
+            request.ContentType = contentType;
             request.Method = "POST";
             
             if (headers != null)

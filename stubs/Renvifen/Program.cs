@@ -33,7 +33,7 @@ string Answer(HttpListenerRequest request)
     if (request.Url.AbsolutePath == "/oauth/token")
     {
         NameValueCollection form = HttpUtility.ParseQueryString(body);
-        bool valid = form["grant_type"] == "password" && form["username"] == args[1] && form["password"] == args[2];
+        bool valid = request.ContentType == "application/x-www-form-urlencoded" && form["grant_type"] == "password" && form["username"] == args[1] && form["password"] == args[2];
         return valid ? new JsonObject { ["access_token"] = token }.ToJsonString() : null;
     }
     if (request.Url.AbsolutePath != "/docusign/passthru"
