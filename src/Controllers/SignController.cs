@@ -94,8 +94,7 @@ namespace GalveTix.PassThru.Controllers
                 using (WebResponse response = request.GetResponse())
                 using (Stream stream = response.GetResponseStream())
                 {
-                    string retString = new StreamReader(stream).ReadToEnd();
-                    return retString;
+                    return new StreamReader(stream).ReadToEnd();
                 }
             }
         }
